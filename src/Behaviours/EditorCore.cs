@@ -64,7 +64,7 @@ namespace Scripts.Behaviours {
             _gamePlay.Container = container;
 
             if (config == null) {
-                _gamePlay.Build(index: 0, iterate: true);
+                _gamePlay.Build(levelIndex: 0, autoRun: true);
             } else {
                 _gamePlay.Build(config);
             }

@@ -256,7 +256,7 @@ namespace Scripts.Behaviours
                                     if (box)
                                         box.enabled = true ;
                                 }, () => { TrafficController.Remove(model); },
-                                riseUp: (Action<int>) (indexWp =>
+                                onWayPointChange: (Action<int>) (indexWp =>
                                 {
                                     if (indexWp >= _inHighWayWpIndex)
                                     {

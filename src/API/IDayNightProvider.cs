@@ -1,0 +1,7 @@
+namespace Scripts.API
+{
+    public interface IDayNightProvider
+    {
+        bool IsNight { get; }
+    }
+}

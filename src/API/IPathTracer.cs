@@ -1,0 +1,7 @@
+namespace Scripts.API
+{
+    public interface IPathTracer
+    {
+        float GetPercentByDistance(float distance, bool toFinish = true);
+    }
+}
