@@ -267,7 +267,7 @@ namespace Scripts.Behaviours
 
                             // The remaining budget places the car the matching distance along the
                             // path, so earlier cars sit further ahead.
-                            model.DriveTo(remainFillTime);
+                            model.DriveTo(remainFillTime, true);
 
                             remainFillTime -= driveTime + safeContainerSize + Random.Range(_delays.Min, _delays.Max) +
                                               sequence.AdditionalDelay;

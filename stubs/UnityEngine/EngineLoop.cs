@@ -66,6 +66,7 @@ namespace UnityEngine
             Time.deltaTime = 0f;
             Time.frameCount = 0;
             DG.Tweening.DOTween.Clear();
+            Physics.Clear();
         }
 
         internal static void Register(GameObject gameObject) => Scene.Add(gameObject);

@@ -135,7 +135,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PlayerModelWipesAnOldSavedLevelOnceThenKeepsWhatItSaves()
+        public void PlayerModelWipesAnOldSavedLevelOnceThenReadsWhatItSavedOnTheNextRun()
         {
             PlayerPrefs.DeleteAll();
             PlayerPrefs.SetInt("level", 5);
@@ -144,11 +144,12 @@ namespace Game.Tests
             player.Load();
             var wiped = player.Level;
             player.SaveLevel(3);
-            player.Level = 0;
-            player.Load();
+            PlayerPrefs.Reload();
+            var nextRun = new PlayerModel();
+            nextRun.Load();
 
             Assert.Equal(0, wiped);
-            Assert.Equal(3, player.Level);
+            Assert.Equal(3, nextRun.Level);
         }
     }
 }
