@@ -394,13 +394,13 @@ namespace Scripts.Behaviours
         public TrafficRoadController TrafficController { get; set; }
 
         /// <summary>
-        /// Returns the number of cars left, or 0 when none is waiting. The final car invokes
+        /// Returns the number of cars left, or -1 when none is ready to go. The final car invokes
         /// lastCar once it goes idle.
         /// </summary>
         public int TryToPlay()
         {
             var car = _entryDriverController.GetFirstOrDefault();
-            if (car == null) return 0;
+            if (car == null) return -1;
 
             TrafficController.Add(car);
 

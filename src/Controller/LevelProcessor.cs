@@ -238,6 +238,7 @@ namespace Scripts.Controller
             }
 
             var score = _currentRoadMaker.TryToPlay();
+            if (score < 0) return;
             
             GameSession.Dispatch("UpdateCars", score);
         }

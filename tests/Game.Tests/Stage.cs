@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Example;
 using Scripts.Behaviours;
 using Scripts.Configs;
@@ -40,6 +42,49 @@ namespace Game.Tests
             model.Size = size;
             model.Speed = speed;
             return model;
+        }
+
+        /// <summary>
+        /// The example's scene as a run starts it, from the given saved level.
+        /// </summary>
+        public static GameScene Game(int savedLevel = 0)
+        {
+            PlayerPrefs.DeleteAll();
+            PlayerPrefs.SetInt("obsolete", 0);
+            PlayerPrefs.SetInt("level", savedLevel);
+            PlayerPrefs.Save();
+            PlayerPrefs.Reload();
+            var scene = GameScene.Build();
+            scene.Step(GameScene.Frame);
+            return scene;
+        }
+
+        /// <summary>
+        /// True when no traffic car is near the current entry, so a car sent now gets through.
+        /// </summary>
+        public static bool Clear(GameScene scene)
+        {
+            var entry = scene.CameraTarget.position;
+            return !EngineLoop.Objects.Any(x => x.activeInHierarchy && x.CompareTag("TrafficCar") &&
+                                                Math.Abs(x.transform.position.x - entry.x) < 3.5f &&
+                                                Math.Abs(x.transform.position.z - entry.z) < 14f);
+        }
+
+        /// <summary>
+        /// Plays as a careful player would, tapping when the way is clear, until done or the time is up.
+        /// </summary>
+        public static void PlayUntil(GameScene scene, Func<bool> done, float seconds, float tapGap = 1f)
+        {
+            var lastTap = -tapGap;
+            for (var end = Time.time + seconds; Time.time < end && !done(); )
+            {
+                scene.Step(GameScene.Frame);
+                if (Time.time - lastTap >= tapGap && Clear(scene))
+                {
+                    scene.Core.Tap();
+                    lastTap = Time.time;
+                }
+            }
         }
 
         public static LevelConfig[] Levels() => Resources.LoadAll<LevelConfig>("Game Design/Levels");
