@@ -9,18 +9,15 @@ using UnityEngine;
 namespace Game.Tests
 {
     /// <summary>
-    /// A bare scene for parts that need the engine but not the whole game: the day-night provider
-    /// that every car listens to, and frames that also run the game's update lists.
+    /// Scenes for the tests: the example's scene with or without the game started, and frames that
+    /// also run the game's update lists.
     /// </summary>
     internal static class Stage
     {
-        public static void Bare()
-        {
-            GameScene.NewProcess();
-            Application.isPlaying = true;
-            var nature = new GameObject("Nature").AddComponent<NatureController>();
-            nature.enabled = false;
-        }
+        /// <summary>
+        /// The example's scene with its day-night cycle and sound but no game.
+        /// </summary>
+        public static void Bare() => GameScene.Build().Core.gameObject.SetActive(false);
 
         public static void Step(float seconds)
         {
@@ -38,6 +35,7 @@ namespace Game.Tests
             car.transform.position = position;
             car.AddComponent<BoxCollider>().size = new Vector3(1.6f, 1.2f, size);
             car.AddComponent<Rigidbody>();
+            car.AddComponent<StateAnimator>();
             var model = car.AddComponent<T>();
             model.Size = size;
             model.Speed = speed;
