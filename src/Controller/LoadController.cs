@@ -53,10 +53,11 @@ namespace Scripts.Controller
         }
 
         /// <summary>
-        /// Progress reporting has no effect here; the ProgressHandler event is never invoked.
+        /// Reports the share of the load steps done to ProgressHandler.
         /// </summary>
         private void DispatchProgress(int step, int stubstep = 0)
         {
+            ProgressHandler.Invoke((float) step / LoadSteps);
         }
     }
 }

@@ -63,6 +63,7 @@ namespace Scripts.Controller
         
         private  void ApiUpdateHandler(EngineEvent engineEvent)
         {
+            ApiHandler(engineEvent.Target);
         }
         private  void ApiHandler(IEventDispatcher dispatcher)
         {

@@ -98,6 +98,7 @@ namespace Game.Tests
             Assert.Equal(goal.Side == Direction.Left ? -2f : 10f, secondEntry.x);
             Assert.True(driving > 0);
             Assert.Equal(1, PlayerPrefs.GetInt("level"));
+            Assert.Contains(scene.Sound._SFX.oneShotsPlayed, x => x.name == "level-done");
             Assert.Equal("2", scene.PlayProgress._currentLevelTexfField.text);
             Assert.Contains(scene.Container.Cast<Transform>(), x => x.name == "Level2_Road0_Down");
         }
