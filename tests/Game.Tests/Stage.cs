@@ -17,7 +17,12 @@ namespace Game.Tests
         /// <summary>
         /// The example's scene with its day-night cycle and sound but no game.
         /// </summary>
-        public static void Bare() => GameScene.Build().Core.gameObject.SetActive(false);
+        public static GameScene Bare()
+        {
+            var scene = GameScene.Build();
+            scene.Core.gameObject.SetActive(false);
+            return scene;
+        }
 
         public static void Step(float seconds)
         {
