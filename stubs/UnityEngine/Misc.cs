@@ -17,7 +17,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random _random = new System.Random(1);
+        private static System.Random _random = new System.Random(33);
 
         public static void InitState(int seed) => _random = new System.Random(seed);
 
