@@ -22,13 +22,11 @@ namespace DG.Tweening
 
     public enum PathType
     {
-        Linear,
         CatmullRom
     }
 
     public enum PathMode
     {
-        Ignore,
         Full3D
     }
 
@@ -304,7 +302,7 @@ namespace DG.Tweening
         /// the last waypoint passed.
         /// </summary>
         public static TweenerCore<Vector3, Path, PathOptions> DOPath(this Transform target, Vector3[] path, float duration,
-            PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null)
+            PathType pathType, PathMode pathMode, int resolution = 10, Color? gizmoColor = null)
         {
             var tween = Make<Vector3, Path, PathOptions>(target, duration, t =>
             {

@@ -26,7 +26,7 @@ namespace UnityEngine
             // Anything the host destroyed between frames is gone before this frame sees it.
             FlushDestroyed();
 
-            foreach (var behaviour in Behaviours().Where(x => !x.started && x.isActiveAndEnabled))
+            foreach (var behaviour in Behaviours())
             {
                 if (!behaviour.started && behaviour.isActiveAndEnabled && !behaviour.destroyed)
                 {

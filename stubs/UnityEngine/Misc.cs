@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static void Log(object message) => Console.Error.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine($"Warning: {message}");
         public static void LogError(object message) => Console.Error.WriteLine($"Error: {message}");
         public static void LogException(Exception exception) => Console.Error.WriteLine($"Exception: {exception}");
@@ -76,8 +75,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var value) ? value : defaultValue;
 
         public static void SetInt(string key, int value) => Values[key] = value;
-
-        public static bool HasKey(string key) => Values.ContainsKey(key);
 
         public static void DeleteKey(string key) => Values.Remove(key);
 

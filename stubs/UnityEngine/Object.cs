@@ -152,8 +152,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
-        public T GetComponentInChildren<T>() => (T) (object) SelfAndDescendants().Select(x => x.GetComponent(typeof(T))).FirstOrDefault(x => x != null);
-
         public bool CompareTag(string value) => tag == value;
 
         /// <summary>
@@ -187,8 +185,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 
         public bool CompareTag(string value) => gameObject.CompareTag(value);
     }

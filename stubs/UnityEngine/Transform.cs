@@ -20,10 +20,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
             var worldPosition = position;
