@@ -273,7 +273,7 @@ namespace Example
             load.ProgressHandler.AddListener(Loading.Add);
             Set(Core, "_gameDesignConfig", new GameDesignConfig
             {
-                CarScore = 10, NearDistance = 2.5f, NearMultiplier = 2f, InfinityLevelSpeedUp = 0.1f,
+                CarScore = 10, NearDistance = 8f, NearMultiplier = 2f, InfinityLevelSpeedUp = 0.1f,
                 ComboMultiplier = new[] {1.5f, 2f, 3f}, MaxSpeed = 14f, ComboTimeout = 4f
             });
             Set(Core, "_gameSessionMediator", session);

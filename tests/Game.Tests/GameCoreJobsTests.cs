@@ -72,14 +72,14 @@ namespace Game.Tests
                 .GetValue(typeof(GameCore).GetField("_gamePlay", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene.Core));
             session.AddListener("DriveSuccessEvent", e => rewards.Add((DriveSuccessEvent) e.Params));
             scene.RewardText.TextField.text = string.Empty;
-            Stage.PlayUntil(scene, () => rewards.Count >= 3, 60f, 0.6f);
+            Stage.PlayUntil(scene, () => rewards.Exists(x => x.Near) && rewards.Exists(x => x.Combo > 0), 300f, 0.6f);
             scene.Step(0.6f);
 
-            Assert.Equal(3, rewards.Count);
             Assert.All(rewards, x => Assert.Equal(10f * (x.Near ? 2f : 1f) * (x.Combo > 0 ? new[] {1.5f, 2f, 3f}[x.Combo - 1] : 1f), x.Score));
+            Assert.Contains(rewards, x => x.Near);
             Assert.Contains(rewards, x => x.Combo > 0);
             Assert.Equal(rewards.Last().Score.ToString(), scene.RewardText.TextField.text);
-            Assert.Equal(0.3f, scene.PlayProgress.progressLine.transform.localScale.x, 2);
+            Assert.Equal(session.Progress, scene.PlayProgress.progressLine.transform.localScale.x, 2);
         }
 
         [Fact]

@@ -67,6 +67,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARoadJudgesAnArrivalNearByTheGapBetweenBodiesAndCombosByThePlayerCarsJustBeforeIt()
+        {
+            Stage.Bare();
+            var road = new TrafficLevelController {NearDistance = 2.5f, ComboTimeout = 4f}.CreateTrafficLine(0);
+            var rewards = new List<CarRewardData>();
+            road.AddListener("PlayerCarReward", e => rewards.Add((CarRewardData) e.Params));
+            var earlier = Stage.Car<PlayerCarModel>(new Vector3(0f, 0f, -30f), 4f);
+            var traffic = Stage.Car<TrafficCarModel>(new Vector3(0f, 0f, 10f), 4f);
+            var offRoad = Stage.Car<TrafficCarModel>(new Vector3(0f, 0f, -2.5f), 4f);
+            var players = new[] {3f, 16f, -40f, -45.5f}.Select(z => Stage.Car<PlayerCarModel>(new Vector3(0f, 0f, z), 4f)).ToList();
+            earlier.OnHighWay = traffic.OnHighWay = true;
+            foreach (var car in new[] {earlier, traffic, offRoad}.Concat(players))
+            {
+                car.IsPlayerCar = car is PlayerCarModel;
+                road.Add(car);
+            }
+
+            // In turn: a gap of 3 to traffic (1.5 to a car off the highway), a gap of 2 after one
+            // player car, one past the combo window, one right after three player cars (1.5 from one).
+            foreach (var car in players)
+            {
+                if (car == players[2])
+                {
+                    EngineLoop.Step(4.5f);
+                }
+
+                car.OnHighWay = true;
+                car.Dispatcher.Dispatch("PLAYER_CAR_ON_ROAD", car);
+            }
+
+            Assert.Equal(players, rewards.Select(x => x.Model));
+            Assert.Equal(new[] {false, true, false, false}, rewards.Select(x => x.IsNear));
+            Assert.Equal(new[] {0, 1, 0, 3}, rewards.Select(x => x.Combo));
+        }
+
+        [Fact]
         public void SoundAndMusicTogglesMuteAndAreRestoredOnTheNextRun()
         {
             var scene = Stage.Game();
