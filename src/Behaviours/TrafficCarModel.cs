@@ -58,9 +58,9 @@ namespace Scripts.Behaviours
             _soundController = new Controller.SoundSourceController(gameObject);
             // SetLight skips unchanged values, so the headlight animation is applied here once to
             // match the stored flag.
-            if (_light)
+            if (_stateAnimator != null && _light)
                 _stateAnimator.LightHead.EnableAnimation.Invoke();
-            else 
+            else if (_stateAnimator != null)
                 _stateAnimator.LightHead.DisableAnimation.Invoke();
             OnNightHandler(null);
             _rigitbody = GetComponent<Rigidbody>();

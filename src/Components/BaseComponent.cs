@@ -72,9 +72,9 @@ namespace Scripts.Components
         
         private void SetWorldPosition(Vector2 position)
         {
-            // Camera.current can be null outside rendering callbacks; viewport coordinates are
-            // scaled to screen pixels.
-            var point = Camera.current.WorldToViewportPoint(position);
+            // Camera.current is null outside rendering callbacks, so the main camera is used;
+            // viewport coordinates are scaled to screen pixels.
+            var point = Camera.main.WorldToViewportPoint(position);
             transform.position = new Vector3(point.x * Screen.width, point.y * Screen.height);
         }
 

@@ -67,12 +67,12 @@ namespace Scripts.Components
       
             if (_currentLevelTexfField != null)
             {
-                _currentLevelTexfField.text =(j.PseudoLevel+1).ToString();
+                _currentLevelTexfField.text =(PseudoLevel+1).ToString();
             }
 
             if (_nextLevelTexfField != null)
             {
-                _nextLevelTexfField.text = (j.PseudoLevel+2).ToString();
+                _nextLevelTexfField.text = (PseudoLevel+2).ToString();
             }
             
         }
@@ -137,8 +137,8 @@ namespace Scripts.Components
                 
             }
             
-            // Each loop through the levels shifts the index by the pseudo entry count minus one.
-            goalIndex += level / _maxLevel * (pseudo.Count - 1);
+            // Each loop through the levels shifts the index by the goals of the levels it plays.
+            goalIndex += level / _maxLevel * pseudo.Count(x => x.Level < _maxLevel);
           
             BuildPseudoProgressBar(goalIndex / PseudoStep,   goalIndex % PseudoStep ,level,step);
             
@@ -151,9 +151,9 @@ namespace Scripts.Components
             
              IronSourceProvider.Reference?.TryLoadIntestitional();
 
-            // A drop in the pseudo level means a pseudo level was finished, which triggers an
+            // A rise in the pseudo level means a pseudo level was finished, which triggers an
             // interstitial ad; an ad is preloaded on every call.
-            if (PseudoLevel < oldPseudo)
+            if (PseudoLevel > oldPseudo)
             {
                 IronSourceProvider.Reference?.ShowInterstitial("Level_Complete");
             }

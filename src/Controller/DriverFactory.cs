@@ -55,6 +55,7 @@ namespace Scripts.Controller
             carTween.GotoWaypoint(gotoIndex, true);
             if (onStart != null) carTween.OnStart(onStart.Invoke);
             if (onComplete != null) carTween.OnComplete(onComplete.Invoke);
+            if (onUpdate != null) carTween.OnUpdate(onUpdate.Invoke);
             if (onWayPointChange != null) carTween.OnWaypointChange(onWayPointChange.Invoke);
         }
 

@@ -350,7 +350,7 @@ namespace Scripts.Controller
             }
 
             _trafficLevelController.RemoveListener("CrashCar", Prolongate);
-            _trafficLevelController.RemoveListener("PlayerNear", Prolongate);
+            _trafficLevelController.RemoveListener("PlayerCarReward", Prolongate);
             _trafficLevelController.PrepareToDestroy();
         }
 
@@ -383,7 +383,7 @@ namespace Scripts.Controller
         private float GetFinalSpeed(RoadData config)
         {
             var initSpeed = config.CustomSpeed > 0f ? config.CustomSpeed : Config.Speed;
-            return GameDesign.GetDepthSpeed(initSpeed, Depth);
+            return GameDesign?.GetDepthSpeed(initSpeed, Depth) ?? initSpeed;
         }
 
         private void LastCarProvider(Transform transform)
@@ -581,7 +581,7 @@ namespace Scripts.Controller
                 {
                     if (sourceService)
                     {
-                        MakeByIndex(sorceIndex, closeRoad ? RoadSector.CenterOut : RoadSector.RightIn, true);
+                        MakeByIndex(sorceIndex, closeRoad ? RoadSector.CenterOut : RoadSector.RightOut, true);
                     }
 
                     if (targetService)

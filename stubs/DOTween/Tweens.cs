@@ -88,6 +88,7 @@ namespace DG.Tweening
         public float timeScale = 1f;
         public TweenCallback onStart;
         public TweenCallback onComplete;
+        internal TweenCallback onUpdate;
         public TweenCallback<int> onWaypointChange;
 
         internal object target;
@@ -159,6 +160,7 @@ namespace DG.Tweening
             elapsed = Mathf.Clamp(time, 0f, duration);
             var share = duration > 0f ? elapsed / duration : 1f;
             Apply(Eased(share));
+            onUpdate?.Invoke();
             if (share >= 1f && active)
             {
                 active = false;
@@ -203,6 +205,12 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             t.onComplete = action;
+            return t;
+        }
+
+        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
+        {
+            t.onUpdate = action;
             return t;
         }
 

@@ -60,14 +60,14 @@ namespace Game.Tests
             Assert.Equal(camera, scene.CameraAnchor.position);
         }
 
-        private static TrafficCarModel Car(int road, float x, float z, bool drive)
+        private static TrafficCarModel Car(int road, float x, float z, bool drive, bool animated = true)
         {
             var car = new GameObject("Car") {tag = TrafficCarModel.TAG};
             car.transform.position = new Vector3(x, 0, z);
             var body = car.AddComponent<BoxCollider>();
             body.size = new Vector3(1.6f, 1.2f, 4f);
             car.AddComponent<Rigidbody>().mass = 1000f;
-            car.AddComponent<StateAnimator>();
+            if (animated) car.AddComponent<StateAnimator>();
             var sensor = new GameObject("Sensor");
             sensor.transform.SetParent(car.transform, false);
             sensor.transform.localPosition = new Vector3(0, 0, 2.75f);
@@ -95,6 +95,7 @@ namespace Game.Tests
             var sameRoad = Car(0, 0, 8, true);
             var follower = Car(0, 0, 0, true);
             var otherRoad = Car(1, 10, 8, true);
+            var unanimated = Car(2, 20, 0, false, false);
             Stage.Step(1.5f);
             var braked = sameRoad.State;
             var otherBefore = otherRoad.State;
@@ -105,6 +106,7 @@ namespace Game.Tests
             Assert.Equal(CarState.CRASH, otherRoad.State);
             Assert.Equal(CarState.CRASH, follower.State);
             Assert.Equal(CarState.CRASH, sameRoad.State);
+            Assert.Equal(CarState.IDLE, unanimated.State);
         }
 
         [Fact]
@@ -135,6 +137,8 @@ namespace Game.Tests
             Assert.All(oldRoads, x => Assert.True(x == null));
             Assert.Equal("GAME", scene.PageName);
             Assert.Equal(1, rewarded);
+            Stage.Game(2);
+            Assert.Equal((2, 0), PseudoProgressView.RestoreRealLevel);
         }
     }
 }

@@ -119,6 +119,9 @@ namespace Game.Tests
                 Utilities.DestroyChildren(container);
                 EngineLoop.Step(0f);
             }
+
+            new LevelProcessor(assets, 0).Build(levels[0], container);
+            Assert.Equal(levels[0].Roads.Length, container.Cast<Transform>().Count());
         }
     }
 }

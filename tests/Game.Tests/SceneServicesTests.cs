@@ -5,6 +5,7 @@ using Example;
 using Scripts.API;
 using Scripts.Behaviours;
 using Scripts.Controller;
+using Scripts.Enums;
 using Scripts.Models;
 using UnityEngine;
 using Xunit;
@@ -155,6 +156,17 @@ namespace Game.Tests
 
             Assert.Equal(3, most);
             Assert.True(played.Count > 3);
+
+            Stage.Bare();
+            var switching = new SoundSourceController(new GameObject("Switching"));
+            for (var round = 0; round < 3; round++)
+            {
+                switching.Play(PlayEvent.CarIdle);
+                switching.Play(PlayEvent.CarDrive);
+            }
+            var next = new GameObject("Next");
+            new SoundSourceController(next).Play(PlayEvent.CarIdle);
+            Assert.True(next.GetComponent<AudioSource>()?.isPlaying);
         }
 
         [Fact]

@@ -85,6 +85,8 @@ namespace Game.Tests
             Assert.Equal(1f, scene.PlayProgress.progressLine.transform.localScale.x);
             Assert.Equal(scene.PlayProgress.completeColor, scene.PlayProgress.finishImage.color);
             Assert.Equal(("4", "5"), (scene.PlayProgress._currentLevelTexfField.text, scene.PlayProgress._nextLevelTexfField.text));
+            session.StartGoal(1, 0);
+            Assert.Equal("show:Level_Complete", IronSourceProvider.Reference.Requests.Last());
         }
 
         [Fact]
