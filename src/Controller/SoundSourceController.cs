@@ -41,9 +41,8 @@ namespace Scripts.Controller
 
             if (config != null)
             {
-                // The slot of the event played before is released, as PlayCheck would at its end.
-                if (_config != null)
-                    SoundController.Reference.Limit(_config.Event);
+                // The event played before ends here and releases its slot.
+                SilentExit();
                 _config = config;
                 Source.Stop();
                 Source.loop = _config.Loop;
