@@ -27,12 +27,11 @@ namespace Scripts.Behaviours
 
         internal void FindReference()
         {
-            var entries           = transform;
             leftEntries  = new List<Transform>();
             rightEntries = new List<Transform>();
 
             // Only direct children are scanned; entries nested deeper are not collected.
-            foreach (Transform child in entries)
+            foreach (Transform child in transform)
                 switch (child.tag)
                 {
                     case "EntryLeft":

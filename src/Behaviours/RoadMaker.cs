@@ -73,8 +73,7 @@ namespace Scripts.Behaviours
 
             var worldWayPoints = new List<Vector3>();
 
-            var inWayPoints = _inWayPoints;
-            if (inWayPoints.points != null || inWayPoints.body != null)
+            if (_inWayPoints.points != null || _inWayPoints.body != null)
                 _inWayPoints.points.ForEach(delegate(Vector3 inWayPoint)
                 {
                     worldWayPoints.Add(_inWayPoints.body.TransformPoint(inWayPoint));
@@ -88,8 +87,7 @@ namespace Scripts.Behaviours
             // Index of the first outgoing waypoint; cross-road drops start from here.
             _outHighWayWpIndex = worldWayPoints.Count;
 
-            var wayPoints = _outWayPoints;
-            if (wayPoints.points != null || wayPoints.body != null)
+            if (_outWayPoints.points != null || _outWayPoints.body != null)
                 _outWayPoints.points.ForEach(delegate(Vector3 outWayPoint)
                 {
                     worldWayPoints.Add(_outWayPoints.body.TransformPoint(outWayPoint));
@@ -256,14 +254,14 @@ namespace Scripts.Behaviours
                                     if (box)
                                         box.enabled = true ;
                                 }, () => { TrafficController.Remove(model); },
-                                onWayPointChange: (Action<int>) (indexWp =>
+                                onWayPointChange: indexWp =>
                                 {
                                     if (indexWp >= _inHighWayWpIndex)
                                     {
                                         model.OnHighWay = true;
                                         model.Tweener.onWaypointChange = null;
                                     }
-                                }));
+                                });
 
                             // The remaining budget places the car the matching distance along the
                             // path, so earlier cars sit further ahead.
@@ -344,14 +342,14 @@ namespace Scripts.Behaviours
 
                         DriverFactory.DriveByPathBuilder(model, _baseTrafficPath,
                             delegate { box.enabled = true ; }, () => { TrafficController.Remove(model); },
-                            null, (Action<int>) (indexWp =>
+                            null, indexWp =>
                             {
                                 if (indexWp >= _inHighWayWpIndex)
                                 {
                                     model.OnHighWay = true;
                                     model.Tweener.onWaypointChange = null;
                                 }
-                            }), 0, Color.red);
+                            }, 0, Color.red);
 
                         // Waiting 1.5 car lengths of travel time keeps cars in a group spaced
                         // apart.
@@ -579,7 +577,7 @@ namespace Scripts.Behaviours
             TrafficController.Add(model);
 
             DriverFactory.DriveByPathBuilder(model, _baseTrafficPath,
-                                             delegate { model.transform.rotation = Quaternion.Euler(0, 0, 0); },
+                                             delegate { model.transform.rotation = Quaternion.identity; },
                                              delegate { TrafficController.Remove(model); },
                                              null, null, _outHighWayWpIndex, Color.yellow);
         }

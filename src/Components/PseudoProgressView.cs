@@ -171,7 +171,7 @@ namespace Scripts.Components
             {
                 Utilities.DestroyChildren(DeliverContainer.transform);
                 deliver.gameObject.SetActive(false);
-                float len = (float)((RectTransform)DeliverContainer.transform).rect.width / PseudoStep;
+                float len = ((RectTransform)DeliverContainer.transform).rect.width / PseudoStep;
 
                 for (int i = 0; i < PseudoStep-1; i++)
                 {

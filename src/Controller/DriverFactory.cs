@@ -66,9 +66,8 @@ namespace Scripts.Controller
             // Stops any tween on this transform, including a path tween, so the two moves do not
             // fight.
             carTransform.DOKill();
-            Vector3 targetPos = target;
             var tween = carTransform
-                .DOMove(targetPos, Vector3.Distance(carTransform.position, target) / model.Speed)
+                .DOMove(target, Vector3.Distance(carTransform.position, target) / model.Speed)
                 .SetEase(Ease.Linear);
             if (onStart != null) tween.OnStart(onStart.Invoke);
             if (onComplete != null) tween.onComplete = onComplete.Invoke;
