@@ -118,7 +118,7 @@ namespace Scripts.Behaviours {
             }
 
             // Matching road map indexes decide where the next level anchors and which roads merge.
-            var indexes = StringComparator.GetMathIndexes(_currentProcessor.Config.GetRoadMapHash(), config.GetRoadMapHash());
+            var indexes = StringComparator.GetMatchIndexes(_currentProcessor.Config.GetRoadMapHash(), config.GetRoadMapHash());
 
             _nextProcessor = new LevelProcessor(_manager, endPath);
             

@@ -425,7 +425,7 @@ namespace Scripts.Behaviours
             {
                 registerPath.ForEach(delegate(EntryPath x)
                 {
-                    x.Math(percent, _baseTrafficPath.GetPoint(percent, true));
+                    x.Match(percent, _baseTrafficPath.GetPoint(percent, true));
                 });
             }
 

@@ -220,7 +220,7 @@ namespace Scripts.Controller
 
             // Matching road-map indexes choose the anchor where the next level attaches to the
             // current one.
-            var mathIndexes = _currentProcessor.Config.GetRoadMapHash().GetMathIndexes(nextConfig.GetRoadMapHash());
+            var matchIndexes = _currentProcessor.Config.GetRoadMapHash().GetMatchIndexes(nextConfig.GetRoadMapHash());
 
             _nextProcessor = new LevelProcessor(AssetManager, CurrentLevel + 1)
             {
@@ -231,9 +231,9 @@ namespace Scripts.Controller
                 Depth = Depth(CurrentLevel + 1)
             };
             
-            _nextProcessor.Build(nextConfig, Container, _currentProcessor.GetAnchor(mathIndexes));
+            _nextProcessor.Build(nextConfig, Container, _currentProcessor.GetAnchor(matchIndexes));
             
-            _currentProcessor.MergeInOutRoad(_nextProcessor, mathIndexes);
+            _currentProcessor.MergeInOutRoad(_nextProcessor, matchIndexes);
             
             _currentProcessor.Generate(BuildType.TrafficPath | BuildType.EntryPath);
             _nextProcessor.Generate(BuildType.Entry);

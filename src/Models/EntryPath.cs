@@ -38,7 +38,7 @@ namespace Scripts.Models {
             DropPosition = _idlePath[0];
         }
 
-        public void Math(float percent, Vector3 point) {
+        public void Match(float percent, Vector3 point) {
             // Angle is 0 when the road point lies straight ahead of the idle direction, so smaller
             // means a straighter join.
             var angle = Mathf.Abs(180 - Vector3.Angle(IdlePosition - point, _idleForward));
@@ -52,7 +52,7 @@ namespace Scripts.Models {
         }
 
         /// <summary>
-        /// Call after all Math candidates; with none, _percent stays 0 and the join is at the road
+        /// Call after all Match candidates; with none, _percent stays 0 and the join is at the road
         /// start.
         /// </summary>
         public void FinalizePath(PathBuilder basePath) {

@@ -6,7 +6,7 @@ namespace Scripts.Utils
         /// Where the longest common run of letters starts in each string, the first such run on a tie;
         /// (-1, -1) when they share no letter.
         /// </summary>
-        public static (int, int) GetMathIndexes(this string first, string second)
+        public static (int, int) GetMatchIndexes(this string first, string second)
         {
             var best = 0;
             var result = (-1, -1);

@@ -68,7 +68,7 @@ namespace Game.Tests
             var road = new PathBuilder(Enumerable.Range(0, 11).Select(i => new Vector3(6, 0, i * 4f - 8f)).ToArray());
             for (var percent = 1f; percent > 0f; percent -= 0.01f)
             {
-                entry.Math(percent, road.GetPoint(percent, true));
+                entry.Match(percent, road.GetPoint(percent, true));
             }
 
             entry.FinalizePath(road);
@@ -102,7 +102,7 @@ namespace Game.Tests
                 current.MakeIn();
                 current.Generate(BuildType.Entry);
                 var nextConfig = levels[(index + 1) % levels.Length];
-                var indexes = config.GetRoadMapHash().GetMathIndexes(nextConfig.GetRoadMapHash());
+                var indexes = config.GetRoadMapHash().GetMatchIndexes(nextConfig.GetRoadMapHash());
                 next.Build(nextConfig, container, current.GetAnchor(indexes));
                 current.MergeInOutRoad(next, indexes);
                 current.Generate(BuildType.TrafficPath | BuildType.EntryPath);

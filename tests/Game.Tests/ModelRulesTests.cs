@@ -96,9 +96,9 @@ namespace Game.Tests
             config.Roads = new[] {new RoadData {Direction = Direction.Down}, new RoadData {Direction = Direction.Up}, new RoadData {Direction = Direction.Left}};
 
             Assert.Equal("DUU", config.GetRoadMapHash());
-            Assert.Equal((1, 0), "UDU".GetMathIndexes("DUU"));
-            Assert.Equal((0, 0), "DUU".GetMathIndexes("DUUU"));
-            Assert.Equal((-1, -1), "DD".GetMathIndexes("UU"));
+            Assert.Equal((1, 0), "UDU".GetMatchIndexes("DUU"));
+            Assert.Equal((0, 0), "DUU".GetMatchIndexes("DUUU"));
+            Assert.Equal((-1, -1), "DD".GetMatchIndexes("UU"));
         }
 
         [Fact]
