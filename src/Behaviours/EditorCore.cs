@@ -19,7 +19,7 @@ namespace Scripts.Behaviours {
         private readonly AssetManager _manager = new AssetManager();
         private readonly GamePlayProcessor _gamePlay = new GamePlayProcessor();
         private LevelProcessor _nextProcessor;
-        private LevelProcessor _previourProcessor;
+        private LevelProcessor _previousProcessor;
         private LevelProcessor _currentProcessor;
         private int _levelIndex;
 
@@ -112,8 +112,8 @@ namespace Scripts.Behaviours {
             // On each step after the first, the current level gets its paths and the pending next
             // becomes current.
             if (_nextProcessor != null) {
-                _previourProcessor = _currentProcessor;
-                _previourProcessor.Generate(BuildType.TrafficPath | BuildType.EntryPath);
+                _previousProcessor = _currentProcessor;
+                _previousProcessor.Generate(BuildType.TrafficPath | BuildType.EntryPath);
                 _currentProcessor = _nextProcessor;
             }
 

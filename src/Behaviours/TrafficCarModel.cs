@@ -63,7 +63,7 @@ namespace Scripts.Behaviours
             else if (_stateAnimator != null)
                 _stateAnimator.LightHead.DisableAnimation.Invoke();
             OnNightHandler(null);
-            _rigitbody = GetComponent<Rigidbody>();
+            _rigidbody = GetComponent<Rigidbody>();
             // Only a fresh car starts idle; on re-enable the earlier state is kept.
             if (State == Enums.CarState.NONE)
                 State = Enums.CarState.IDLE;
@@ -93,13 +93,13 @@ namespace Scripts.Behaviours
                     // road.
                     if (car != null && car.State == Enums.CarState.CRASH && car.roadId == roadId)
                     {
-                        Break();
+                        Brake();
                     }
                     break;
                 case "PlayerCar":
                     var playerCar = other.gameObject.GetComponent<PlayerCarModel>();
                     if (playerCar.State == Enums.CarState.CRASH && playerCar.roadId == roadId)
-                        Break();
+                        Brake();
                     break;
             }
         }
@@ -170,7 +170,7 @@ namespace Scripts.Behaviours
             Speed = speed;
         }
 
-        void Break()
+        void Brake()
         {
             if (State != Enums.CarState.DRIVE)
                 return;
@@ -179,19 +179,19 @@ namespace Scripts.Behaviours
             transform.DOKill();
             // Integer Range gives 0..299, so rot lies in -149..150.
             float rot = 150 - UnityEngine.Random.Range(0, 300);
-            float val = rot * _rigitbody.mass;
-            _rigitbody.AddRelativeTorque(0, val, 0, ForceMode.Force);
-            Vector3 direction = 40f * (_rigitbody.mass * Speed) * Vector3.forward;
-            float posforce = _rigitbody.mass * Speed * (System.Math.Abs(rot) / 150);
+            float val = rot * _rigidbody.mass;
+            _rigidbody.AddRelativeTorque(0, val, 0, ForceMode.Force);
+            Vector3 direction = 40f * (_rigidbody.mass * Speed) * Vector3.forward;
+            float posforce = _rigidbody.mass * Speed * (System.Math.Abs(rot) / 150);
             // Integer roll 0..9: values 4..9 push up (6 in 10), the rest push down, with strength
             // growing with the spin.
             direction.y = UnityEngine.Random.Range(0, 10) > 3 ? posforce : -posforce;
-            _rigitbody.AddRelativeForce(direction);
+            _rigidbody.AddRelativeForce(direction);
         }
         bool _light;
         #endregion
 
-        Rigidbody _rigitbody;
+        Rigidbody _rigidbody;
         void AddCrashForce(ContactPoint[] contacts)
         {
             // Needs at least one contact point.
@@ -202,15 +202,15 @@ namespace Scripts.Behaviours
             if(Tweener != null)
                 timeScale = Tweener.timeScale;
             // E.g. mass 1000, Speed 5 and timeScale 1 give a forward force of 200000.
-            float val = 40 * (_rigitbody.mass * Speed) * timeScale;
-            _rigitbody.AddRelativeForce(Vector3.forward * val);
+            float val = 40 * (_rigidbody.mass * Speed) * timeScale;
+            _rigidbody.AddRelativeForce(Vector3.forward * val);
         }
 
         public virtual void MakeCrash(ContactPoint[] contacts)
         {
             if (State == Enums.CarState.CRASH)
                 return;
-            // A braking car already got its push in Break, so it gets no second one.
+            // A braking car already got its push in Brake, so it gets no second one.
             if (State != Enums.CarState.BRAKE)
                 AddCrashForce(contacts);
             State = Enums.CarState.CRASH;
