@@ -46,7 +46,7 @@ namespace Scripts.Behaviours {
                 if (_brake && IsGrounded(render.transform)) {
                     render.gameObject.SetActive(true);
                     // Runs every frame while braking, so a coroutine starts each frame.
-                    StartCoroutine(TrafficGenerator(render, true));
+                    StartCoroutine(DelayedEmitting(render, true));
                 } else {
                     render.emitting = false;
                     render.gameObject.SetActive(false);
@@ -58,7 +58,7 @@ namespace Scripts.Behaviours {
         /// Waits two frames after activation before emitting, so the trail does not streak from its
         /// old position.
         /// </summary>
-        private IEnumerator TrafficGenerator(TrailRenderer render, bool state) {
+        private IEnumerator DelayedEmitting(TrailRenderer render, bool state) {
             yield return null;
             yield return null;
             render.emitting = state;

@@ -123,10 +123,10 @@ namespace Scripts.Behaviours
             var destroyer = Utilities.ObjectDestroyer;
             foreach (var side in _entryConfigs)
             {
-                var pathRoom = side.Value;
-                for (int iconRoomIndex = pathRoom.Length, i = 0; i < iconRoomIndex; i++)
+                var configs = side.Value;
+                for (int count = configs.Length, i = 0; i < count; i++)
                 {
-                    var currentPath = pathRoom[i];
+                    var currentPath = configs[i];
                     var entryStyle  = currentPath.CustomStyle == RoadStyle.None ? _baseStyle : currentPath.CustomStyle;
 
                     GameObject view;

@@ -30,7 +30,7 @@ namespace Scripts.Components
 
         public GameObject deliver;
         
-        private List<DOTweenAnimation> diliver =new List<DOTweenAnimation>();
+        private List<DOTweenAnimation> dividers =new List<DOTweenAnimation>();
 
         public TextMeshProUGUI _currentLevelTexfField;
         public TextMeshProUGUI _nextLevelTexfField;
@@ -94,9 +94,9 @@ namespace Scripts.Components
             progressLine.transform.DOScaleX(progress, 0.5f).onComplete = () =>
             {
                 // On a finished goal, plays the divider marker for this step if one exists.
-                if (left == 0 && diliver.Count >pseudoStep  )
+                if (left == 0 && dividers.Count >pseudoStep  )
                 {
-                    diliver[pseudoStep].DORestart();
+                    dividers[pseudoStep].DORestart();
                 }
 
                 if (progress >= 1f)
@@ -167,7 +167,7 @@ namespace Scripts.Components
             }
 
             // Dividers are built once; PseudoStep minus one of them split the container evenly.
-            if (diliver.Count == 0)
+            if (dividers.Count == 0)
             {
                 Utilities.DestroyChildren(DeliverContainer.transform);
                 deliver.gameObject.SetActive(false);
@@ -178,7 +178,7 @@ namespace Scripts.Components
                     var deliver = GameObject.Instantiate(this.deliver, DeliverContainer.transform);
                     deliver.SetActive(true);
                     deliver.transform.localPosition = new Vector3(len * (i + 1), 0, 0);
-                    diliver.Add( deliver.GetComponent<DOTweenAnimation>());
+                    dividers.Add( deliver.GetComponent<DOTweenAnimation>());
                 }
             }
 

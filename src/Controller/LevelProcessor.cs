@@ -115,19 +115,19 @@ namespace Scripts.Controller
 
             RoadHash = Config.GetRoadMapHash();
             
-            // Roads are laid out along x even though the variable is called startZ; each new tile
-            // sits one collider width to the right of the previous one.
-            var startZ = _startPosition.x;
+            // Roads are laid out along x; each new tile sits one collider width to the right of the
+            // previous one.
+            var startX = _startPosition.x;
 
             var indexRoad = 0;
-            foreach (var config1 in Config.Roads)
+            foreach (var roadData in Config.Roads)
             {
                 //Generate first traffic line and then - road itself, place and make it
                 var mapController = _trafficLevelController.CreateTrafficLine(indexRoad);
 
-                var zoneStyle = config1.CustomStyle == RoadStyle.None ? Config.DefaultRoadStyle : config1.CustomStyle;
+                var zoneStyle = roadData.CustomStyle == RoadStyle.None ? Config.DefaultRoadStyle : roadData.CustomStyle;
                 var zone = Object.Instantiate(_assetManager.GetRoadReference(zoneStyle, RoadSector.Tile), container);
-                zone.transform.position = new Vector3(startZ, _startPosition.y, _startPosition.z);
+                zone.transform.position = new Vector3(startX, _startPosition.y, _startPosition.z);
 
                 RoadMaker maker = zone.AddComponent<RoadMaker>();
                 maker.Id = indexRoad;
@@ -141,9 +141,9 @@ namespace Scripts.Controller
                 _absoluteRightRoad = maker;
                 
                 _roadSize = zone.GetComponent<RoadBehaviour>().BoxCollider.size;
-                startZ += _roadSize.x;
+                startX += _roadSize.x;
 
-                var isReverse = config1.Direction.Equals(Direction.Down);
+                var isReverse = roadData.Direction.Equals(Direction.Down);
 
                 zone.name = $"Level{_levelIndex}_Road{indexRoad}_{(isReverse ? "Down" : "Up")}";
 
@@ -154,7 +154,7 @@ namespace Scripts.Controller
                 // traffic.
                 if (Application.isPlaying)
                 {
-                    maker.PresetTraffic((config1.CustomTraffic.IsValid() ? config1.CustomTraffic : Config.TrafficPattern), GetFinalSpeed(config1));
+                    maker.PresetTraffic((roadData.CustomTraffic.IsValid() ? roadData.CustomTraffic : Config.TrafficPattern), GetFinalSpeed(roadData));
                 }
                 
                 _roadMakers.Add(maker);
@@ -167,7 +167,7 @@ namespace Scripts.Controller
             _absoluteLeftRoad.SetEntries(Direction.Left, Config.LeftSide);
             _absoluteRightRoad.SetEntries(Direction.Right, Config.RightSide);
 
-            _finishPosition.x = startZ;
+            _finishPosition.x = startX;
             // Uses the size of the last road built, so every road tile is expected to have the
             // same length.
             _finishPosition.z += _roadSize.z;
@@ -507,14 +507,14 @@ namespace Scripts.Controller
                     default:
                         // With three or more roads, the outer thirds use left and right ramps. For
                         // example, with 7 roads, 2 are left, 3 are center and 2 are right.
-                        var prefrontadCount = rampLength / 3;
+                        var sideRampCount = rampLength / 3;
                         for (var k = 0; k < rampLength; k++)
                         {
-                            if (k < prefrontadCount)
+                            if (k < sideRampCount)
                             {
                                 MakeWithFlipState(_roadMakers[k], RoadSector.LeftIn, Config.DefaultRoadStyle);
                             }
-                            else if (k >= rampLength - prefrontadCount)
+                            else if (k >= rampLength - sideRampCount)
                             {
                                 MakeWithFlipState(_roadMakers[k], RoadSector.RightIn, Config.DefaultRoadStyle);
                             }
@@ -564,15 +564,15 @@ namespace Scripts.Controller
                 // Index k lines up source road k - Item2 with target road k - Item1. Pairs inside
                 // both ranges get merged, and the rest get closing or ramp pieces.
                 var targetIndex = k - mergeMap.Item1;
-                var sorceIndex = k - mergeMap.Item2;
+                var sourceIndex = k - mergeMap.Item2;
                 var targetService = targetIndex >= 0 && targetIndex < nextLen;
-                var sourceService = sorceIndex >= 0 && sorceIndex < myLen;
+                var sourceService = sourceIndex >= 0 && sourceIndex < myLen;
 
-                if (sorceIndex >= 0 && sorceIndex < RoadHash.Length && targetIndex >= 0 &&
+                if (sourceIndex >= 0 && sourceIndex < RoadHash.Length && targetIndex >= 0 &&
                     targetIndex < nextLevel.RoadHash.Length)
                 {
-                    _trafficLevelController.CrossLine(sorceIndex, targetIndex);
-                    MergeWayPoints(sorceIndex, nextLevel.GetRoadMaker(targetIndex));
+                    _trafficLevelController.CrossLine(sourceIndex, targetIndex);
+                    MergeWayPoints(sourceIndex, nextLevel.GetRoadMaker(targetIndex));
                     // Roads before the first merged pair get center closures, and roads after it
                     // get side ramps.
                     closeRoad = false;
@@ -581,7 +581,7 @@ namespace Scripts.Controller
                 {
                     if (sourceService)
                     {
-                        MakeByIndex(sorceIndex, closeRoad ? RoadSector.CenterOut : RoadSector.RightOut, true);
+                        MakeByIndex(sourceIndex, closeRoad ? RoadSector.CenterOut : RoadSector.RightOut, true);
                     }
 
                     if (targetService)

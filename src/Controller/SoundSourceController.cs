@@ -11,7 +11,7 @@ namespace Scripts.Controller
 
         private SoundConfig _config;
         private float _waitPitch = 0f;
-        private AudioSource _singleton;
+        private AudioSource _source;
 
         public SoundSourceController(GameObject gameObject)
         {
@@ -88,7 +88,7 @@ namespace Scripts.Controller
         {
             // If no source has been created yet, nothing has played, so there is no slot to
             // release.
-            if (_singleton == null)
+            if (_source == null)
                 return;
             UnityEnvironment.RemoveUpdateListener(PlayCheck);
             
@@ -106,16 +106,16 @@ namespace Scripts.Controller
             {
                 // The AudioSource is added lazily on the first use, so silent objects never get
                 // one.
-                if (_singleton == null)
+                if (_source == null)
                 {
-                    _singleton = _root.AddComponent<AudioSource>();
-                    _singleton.spatialBlend = 1.5f;
-                    _singleton.dopplerLevel = 0f;
-                    _singleton.minDistance = 2f;
-                    _singleton.maxDistance = 50f;
+                    _source = _root.AddComponent<AudioSource>();
+                    _source.spatialBlend = 1.5f;
+                    _source.dopplerLevel = 0f;
+                    _source.minDistance = 2f;
+                    _source.maxDistance = 50f;
                 }
 
-                return _singleton;
+                return _source;
             }
         }
 
